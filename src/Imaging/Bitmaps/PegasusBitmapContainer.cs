@@ -1,0 +1,9 @@
+namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
+{
+    public struct PegasusBitmapContainer
+    {
+        public int Tag;
+        public byte[] Header;
+        public byte[] Content;
+    }
+}

@@ -1,0 +1,21 @@
+using System;
+using Ixsarix.Pegasus.Media.Imaging.Bitmaps;
+using Ixsarix.Pegasus.Media.Imaging.Enums;
+
+namespace Ixsarix.Pegasus.Media.Imaging.Processors
+{
+    public class WindowsGdiBitmapProcessor : PegasusBitmapProcessorBase<WindowsGdiBitmap>
+    {
+        public WindowsGdiBitmapProcessor()
+        {
+            // Type tags this processor so callers can pick it by PegasusBitmapType.
+            Type = PegasusBitmapType.Gdi;
+        }
+
+        public override WindowsGdiBitmap Get(System.Drawing.Bitmap bitmap)
+        {
+            // Wraps the given GDI bitmap as is, without copying pixels.
+            return new WindowsGdiBitmap(bitmap);
+        }     
+    }
+}
