@@ -320,7 +320,7 @@ namespace Ixsarix.Pegasus.Media.DirectDrawSurface
                         for (var l = 0; l < 4; l++)
                         {
                             var control = (byte)((code >> 2 * (4 * k + l)) & 0x03);
-                            var alpha = (byte)(((alphas >> 4 * ((4 * k) + l)) & 0x0F) * 16);
+                            var alpha = (byte)(((alphas >> 4 * ((4 * k) + l)) & 0x0F) * 17);
                             if (x + l <= width)
                             {
                                 switch (control)

@@ -13,6 +13,8 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
 {
     public class Actor
     {     
+        public ActorFileTable FileTable { get; private set; }
+
         public Actor(byte[] data)
         {
             Initialize(data);
@@ -21,13 +23,15 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
         private void Initialize(byte[] data)
         {
             var actorFileHeader = Marshaller.GetInstance<ActorFileHeaderMap,ActorFileHeader>(data, 0);
-            var actorFileTable = new ActorFileTable(data, actorFileHeader.HeaderLength);
+            FileTable = new ActorFileTable(data, actorFileHeader.HeaderLength);
 
         }
     }
 
     public class ActorFileTable
     {
+        public List<ActorContent> Entries { get; } = new List<ActorContent>();
+
         public ActorFileTable(byte[] data, long startPosition)
         {
             var actorFileTableHeader = Marshaller.GetInstance<ActorFileTableHeaderMap, ActorFileTableHeader>(data,startPosition);
@@ -36,10 +40,9 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
 
         private void ReadTable(byte[] data, long startPosition)
         {
-            var content = new List<ActorContent>();
             while (data[startPosition] != 0xFF)
             {
-                startPosition = ReadFile(content, data, startPosition);
+                startPosition = ReadFile(Entries, data, startPosition);
             }
         }
 
@@ -82,6 +85,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
             }
             position += 4;
 
+            actorContent.Add(mainContent);
             return position;
         }
 

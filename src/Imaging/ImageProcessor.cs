@@ -107,9 +107,7 @@ namespace Ixsarix.Pegasus.Media.Imaging
 
             if (headerRaw == Genesis3dConstants.GEBM_TAG)
             {
-                // Data with the Genesis tag is routed to the GDI processor here, so the later
-                // "GeBm" check only runs when this tag does not match.
-                return GetProcessor(PegasusBitmapType.Gdi).Get(data);
+                return GetProcessor(PegasusBitmapType.Genesis).Get(data);
             }
 
             if (headerRaw == PegasusBitmap.HEADER_TAG)

@@ -124,13 +124,10 @@ namespace Ixsarix.Pegasus.Media.ItemImages
                 try
                 {
                     // Tiles are numbered row by row. Example: a 512-pixel-wide sheet has 16 tiles
-                    // per row; index 37 gives 37/16 = 2.3125, so row 2 and column 0.3125*16 = 5,
+                    // per row; index 37 gives row 37/16 = 2 and column 37%16 = 5,
                     // i.e. point (160, 64).
                     var tilesPerRow = tiledBitmap.Width / TileSize;
-                    var i = item.BitmapIndex / (double)tilesPerRow;
-                    // The fraction times tilesPerRow recovers the column, but floating rounding
-                    // could in principle truncate to one column less than index % tilesPerRow.
-                    var pt = new Point(TileSize * (int)((i - Math.Truncate(i)) * tilesPerRow), TileSize * (int)(Math.Truncate(i)));
+                    var pt = new Point(TileSize * (item.BitmapIndex % tilesPerRow), TileSize * (item.BitmapIndex / tilesPerRow));
                     // Item sizes are in tiles; a 2x3 item becomes a 64x96-pixel crop.
                     var size = new Size(item.SizeX * TileSize, item.SizeY * TileSize);
                     var cropRect = new Rectangle(pt, size);

@@ -146,7 +146,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP
                     case ChunkType.GBSP_CHUNK_END:
                         endOfData = true;
                         // G3 is only the fallback when no chunk set a type before the end chunk.
-                        if (data.BSPtype == BSPtype.unknown)
+                        if (data.BSPtype == BSPtype.Unknown)
                             data.BSPtype = BSPtype.G3;
                         break;
                     default:
