@@ -160,6 +160,10 @@ namespace Ixsarix.Pegasus.Media.DirectDrawSurface
             { //DXT3
                 blocksInFile = blockCountX * 8 * blockCountY;
             }
+            else
+            {
+                throw new NotSupportedException("Only DXT1 and DXT3 surfaces are supported.");
+            }
             var baseStream = binaryReader.BaseStream;
             if (baseStream.CanSeek && (long)blocksInFile * 2 > baseStream.Length - baseStream.Position)
             {

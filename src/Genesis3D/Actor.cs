@@ -50,6 +50,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
         {
             var mainContent = new ActorContent();
             var position = (int)startPosition;
+            actorContent.Add(mainContent);
 
             mainContent.Reserved1 = BitConverter.ToInt32(data, position);
             position += 4;
@@ -70,11 +71,13 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
                     position += 4*3;
                     while (data[position] != 0xFF)
                     {
+                        var subContent = new ActorContent();
                         position += 4;
-                        position = ReadDescription(data, position, mainContent);
+                        position = ReadDescription(data, position, subContent);
                         position += 4 * 3;
-                        position = ReadOffsets(data, mainContent, position);
+                        position = ReadOffsets(data, subContent, position);
                         position += 4 * 2;
+                        actorContent.Add(subContent);
                     }
                 }
                 else
@@ -85,7 +88,6 @@ namespace Ixsarix.Pegasus.Media.Genesis3D
             }
             position += 4;
 
-            actorContent.Add(mainContent);
             return position;
         }
 

@@ -120,8 +120,7 @@ namespace Ixsarix.Pegasus.Media.Imaging
                 return GetProcessor(PegasusBitmapType.Genesis).Get(data);
             }
 
-            // Unkown has no registered processor, so GetProcessor returns null and this line
-            // throws NullReferenceException.
+            // Unkown has no registered processor, so GetProcessor throws NotSupportedException.
             return GetProcessor(PegasusBitmapType.Unkown).Get(data);
         }
 
@@ -222,8 +221,8 @@ namespace Ixsarix.Pegasus.Media.Imaging
         private IPegasusBitmapProcessor GetProcessor(PegasusBitmapType targetType)
         {
             IPegasusBitmapProcessor processor = null;
-            // Unregistered types yield null rather than throwing.
-            _map.TryGetValue(targetType, out processor);
+            if (!_map.TryGetValue(targetType, out processor))
+                throw new NotSupportedException("No image processor handles " + targetType + " data.");
             return processor;
         }
     }

@@ -62,9 +62,14 @@ namespace Ixsarix.Pegasus.Media.ItemImages
 
         public Bitmap GetImage(int itemIdentifier)
         {
-            // GetItem returns null for an unknown identifier, and GenerateKey then throws on the
-            // null item.
-            var cacheKey = GenerateKey(GetItem(itemIdentifier));
+            // GetItem returns null for an unknown identifier, which has no image.
+            var item = GetItem(itemIdentifier);
+            if (item == null)
+            {
+                return null;
+            }
+
+            var cacheKey = GenerateKey(item);
             if (_cache.ContainsKey(cacheKey))
             {
                 return _cache[cacheKey].Bitmap;
@@ -79,7 +84,13 @@ namespace Ixsarix.Pegasus.Media.ItemImages
 
         public void ForceUpdate(int itemIdentifier)
         {
-            var cacheKey = GenerateKey(GetItem(itemIdentifier));
+            var item = GetItem(itemIdentifier);
+            if (item == null)
+            {
+                return;
+            }
+
+            var cacheKey = GenerateKey(item);
             if (_cache.ContainsKey(cacheKey))
             {
                 _cache.TryRemove(cacheKey, out ItemImageExtractionServiceCacheItem cacheItem);

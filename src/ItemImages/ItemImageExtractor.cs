@@ -66,21 +66,16 @@ namespace Ixsarix.Pegasus.Media.ItemImages
                 // DDS data needs its own decoder; any other extension is handed to GDI+.
                 if (Path.GetExtension(gfxEntry.File0).ToLower() == ".dds")
                 {
-                    var ddsimg = new DdsImage(dds);
-                    var bmp = ddsimg.GetBitmap();
-
-                    ddsimg.Dispose();
-
-                    return bmp;
+                    using (var ddsimg = new DdsImage(dds))
+                    {
+                        return ddsimg.GetBitmap();
+                    }
                 }
                 else
                 {
-                    // GDI+ normally requires the stream to stay open for the bitmap's lifetime, so
-                    // disposing it here can break later use of the returned bitmap.
-                    using (var ms = new MemoryStream(dds))
-                    {
-                        return new Bitmap(ms);
-                    }
+                    // GDI+ requires the stream to stay open for the bitmap's lifetime, so it is not
+                    // disposed here.
+                    return new Bitmap(new MemoryStream(dds));
                 }
             }
             catch (Exception)

@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.IO;
 using Ixsarix.Pegasus.Media.DirectDrawSurface;
@@ -42,8 +43,9 @@ namespace Ixsarix.Pegasus.Media.Tests
         }
 
         [Fact]
-        public void Block_data_shorter_than_the_header_declares_throws()
+        public void Block_data_shorter_than_the_header_declares_or_an_unsupported_format_throws()
         {
+            Assert.Throws<NotSupportedException>(() => new ImageProcessor().Get(TestData.Dds(4, 4, "DXT5", new ushort[8])));
             Assert.Throws<EndOfStreamException>(() => new DdsImage(TestData.Dds(4, 4, "DXT1", Red, Blue)));
             Assert.Throws<EndOfStreamException>(() => new DirectDrawBitmap().Load(TestData.Dds(8, 4, "DXT3", new ushort[8])));
         }

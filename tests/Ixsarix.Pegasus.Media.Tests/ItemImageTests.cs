@@ -165,6 +165,7 @@ namespace Ixsarix.Pegasus.Media.Tests
             var reads = _files.Reads;
             Assert.Same(first, service.GetImage(17));
             Assert.Equal(reads, _files.Reads);
+            Assert.Null(service.GetImage(99));
         }
 
         [Fact]
@@ -188,6 +189,7 @@ namespace Ixsarix.Pegasus.Media.Tests
 
             _files.Set("items.png", Sheet(2, 2, 100));
             service.ForceUpdate(10);
+            service.ForceUpdate(99);
             var updated = service.GetImage(10);
 
             AssertTile(TileColor(1, 1, 0), old);

@@ -72,6 +72,8 @@ namespace Ixsarix.Pegasus.Media.Tests
 
                 using (var stream = new FileStream(fileName, FileMode.Open))
                     Assert.Equal(2.5f, new BSPReader().ReadBSP(stream).Planes[0].Dist);
+                using (new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read)) // held open read-only elsewhere
+                    Assert.Equal(7, new BSPReader().ReadBSP(fileName).Models[0].Motion);
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, new BSPReader().ReadBSP(File.ReadAllBytes(fileName)).Faces[0].LTypes);
             }
             finally
@@ -183,15 +185,22 @@ namespace Ixsarix.Pegasus.Media.Tests
                 writer.Write(30);
                 writer.Write(40);
                 writer.Write(new byte[8]);
+                writer.Write(0);
+                writer.Write(3);
+                writer.Write(Encoding.ASCII.GetBytes("Run\0"));
+                writer.Write(new byte[12]);
+                writer.Write(50);
+                writer.Write(60);
+                writer.Write(new byte[8]);
                 writer.Write(-1);
                 writer.Write((byte)0xFF);
             });
 
             var entries = new Actor(data).FileTable.Entries;
 
-            Assert.Equal(2, entries.Count);
-            Assert.Equal(new object[] { "Body", 100, 200, 300, 1, 2 }, new object[] { entries[0].Description, entries[0].Length, entries[0].Offset, entries[0].AbsoluteOffset, entries[0].Reserved1, entries[0].Reserved2 });
-            Assert.Equal(new object[] { "Walk", 30, 40, 3, 4 }, new object[] { entries[1].Description, entries[1].Length, entries[1].Offset, entries[1].Reserved1, entries[1].Reserved2 });
+            Assert.Equal(new[] { "Body", "Motions", "Walk", "Run" }, entries.Select(entry => entry.Description));
+            Assert.Equal(new object[] { 100, 200, 300, 1, 2 }, new object[] { entries[0].Length, entries[0].Offset, entries[0].AbsoluteOffset, entries[0].Reserved1, entries[0].Reserved2 });
+            Assert.Equal(new object[] { 3, 4, 30, 40, 50, 60 }, new object[] { entries[1].Reserved1, entries[1].Reserved2, entries[2].Length, entries[2].Offset, entries[3].Length, entries[3].Offset });
         }
     }
 }

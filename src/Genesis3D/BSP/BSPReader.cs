@@ -24,9 +24,11 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP
 
         public BSPdataHolder ReadBSP(string filename)
         {
-            FileStream fs = new FileStream(filename, FileMode.Open);
-            Logger.WriteInfo("Filename:"+filename);
-            return this.ReadBSP(fs);
+            using (FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+            {
+                Logger.WriteInfo("Filename:"+filename);
+                return this.ReadBSP(fs);
+            }
         }
 
         public BSPdataHolder ReadBSP(FileStream fs)
@@ -279,12 +281,11 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP
             try
             {
 
-                // File.OpenWrite does not truncate, so a new file shorter than an existing one
-                // leaves the old trailing bytes in place.
-                BinaryWriter bw=new BinaryWriter(File.OpenWrite(fileName));
-                bw.Write(data);
-                bw.Flush();
-                bw.Close();
+                using (BinaryWriter bw=new BinaryWriter(File.Create(fileName)))
+                {
+                    bw.Write(data);
+                    bw.Flush();
+                }
             }
             catch
             {
@@ -374,11 +375,10 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP
                 Logger.WriteWarning("Struct size "+structureSize.ToString()+" does not much size in chunk data "+chunkData.Size.ToString());
                 int residualByteCount = chunkData.Size - structureSize;
                 // When the chunk element is smaller than the struct, the struct has already
-                // consumed bytes of the next element.
+                // consumed bytes of the next element, so the stream steps back to it.
                 if (residualByteCount < 0)
                     Logger.WriteWarning("Data is bigger that struct size");
-                // ReadBytes throws ArgumentOutOfRangeException when the count is negative.
-                reader.ReadBytes(residualByteCount);
+                reader.BaseStream.Seek(residualByteCount, SeekOrigin.Current);
             }
             return result;
         }

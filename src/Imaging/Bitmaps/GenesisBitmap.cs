@@ -51,7 +51,7 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
                             source.Freeze();
                             encoder.Frames.Add(BitmapFrame.Create(source));
                             encoder.Save(outStream);
-                            res = new Bitmap(outStream);
+                            res = new Bitmap(new MemoryStream(outStream.ToArray()));
                         }
                         return res;
                     }
@@ -207,7 +207,8 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
             {
                 bytePerPel = Genesis3dConstants.PixelFormatOperationsArrayDef[(int)curBitmapInfo.Format].BytesPerPel;
 
-                BitPerPixel = bytePerPel * 8;
+                // Pels are decoded to BGR, or to BGRA where they may carry alpha or a palette.
+                BitPerPixel = bytePerPel == 3 && !curBitmapInfo.flags.HasFlag(GeInfoFlags.CreateWithPalette) ? 24 : 32;
             }
             catch (Exception)
             {

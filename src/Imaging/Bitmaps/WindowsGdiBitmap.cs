@@ -19,26 +19,24 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
 
         protected override Bitmap Decode(byte[] data)
         {
-            using (var stream = new MemoryStream(data))
-            {                
-                // The stream is disposed while the returned bitmap may still need it; GDI+
-                // requires the source stream to stay open for the image's life.
-                var result = (Bitmap)Image.FromStream(stream);
-                // Indexed images are redrawn to 32-bit ARGB so later LockBits and Graphics calls
-                // work; the indexed original is disposed.
-                if (IsIndexed(result.PixelFormat))
-                    using(result)
+            // GDI+ requires the source stream to stay open for the image's life, so it is not
+            // disposed here.
+            var stream = new MemoryStream(data);
+            var result = (Bitmap)Image.FromStream(stream);
+            // Indexed images are redrawn to 32-bit ARGB so later LockBits and Graphics calls
+            // work; the indexed original is disposed.
+            if (IsIndexed(result.PixelFormat))
+                using(result)
+                {
+                    var convert = new Bitmap(result.Width, result.Height, PixelFormat.Format32bppArgb);
+                    using (var g = Graphics.FromImage(convert))
                     {
-                        var convert = new Bitmap(result.Width, result.Height, PixelFormat.Format32bppArgb);
-                        using (var g = Graphics.FromImage(convert))
-                        {
-                            g.DrawImage(result, new Rectangle(0, 0, result.Width, result.Height));
-                            return convert;
-                        }
+                        g.DrawImage(result, new Rectangle(0, 0, result.Width, result.Height));
+                        return convert;
                     }
+                }
 
-                return result;
-            }
+            return result;
         }
 
         protected override byte[] Encode(Bitmap bitmap, PixelFormat format)
@@ -50,11 +48,10 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
         {
             // Encodes the loaded Bitmap via GetBitmapCopy; the bitmap argument is not read, and a
             // null copy makes Save throw.
-            var encodedBitmap = GetBitmapCopy(format);
+            using (var encodedBitmap = GetBitmapCopy(format))
             using (var stream = new MemoryStream())
             {
                 encodedBitmap.Save(stream, imageFormat);
-                encodedBitmap.Dispose();
                 return stream.ToArray();
             }
         }

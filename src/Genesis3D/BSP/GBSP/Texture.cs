@@ -43,7 +43,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.GBSP
                 {
                     var B = j*3 + Width*3*i;
 
-                    if (B + offset >= texData.Count) break;
+                    if ((isRGBTexture ? B + offset : offset) >= texData.Count) break;
                     if (isRGBTexture)
                     {
                         var red = texData[B + offset];

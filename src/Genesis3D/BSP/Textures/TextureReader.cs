@@ -69,7 +69,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.Textures
                         int position = textureOffset + offset;
 
                         // The break ends only the current row. Pixels left unread stay black.
-                        if (position < 0 || position + 2 >= data.TexData.Count)
+                        if (trueColor && (position < 0 || position + 2 >= data.TexData.Count))
                             break;
 
                         if (trueColor)
@@ -85,8 +85,8 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.Textures
                         {
                             if (offset < 0 || offset >= data.TexData.Count)
                                 break;
-                            // Palette mode advances its own offset by one byte per pixel. This
-                            // position check is based on the true-colour step.
+                            // Palette mode advances its own offset by one byte per pixel and
+                            // checks it above.
                             outData[textureOffset] = palette.Palette[data.TexData[offset]].b;
                             outData[textureOffset + 1] = palette.Palette[data.TexData[offset]].g;
                             outData[textureOffset + 2] = palette.Palette[data.TexData[offset]].r;
