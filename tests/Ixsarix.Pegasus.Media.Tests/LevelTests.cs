@@ -178,20 +178,16 @@ namespace Ixsarix.Pegasus.Media.Tests
                 writer.Write(0);
                 writer.Write(2);                 // an entry with parts
                 writer.Write(new byte[12]);
-                writer.Write(0);
-                writer.Write(4);
-                writer.Write(Encoding.ASCII.GetBytes("Walk\0"));
-                writer.Write(new byte[12]);
-                writer.Write(30);
-                writer.Write(40);
-                writer.Write(new byte[8]);
-                writer.Write(0);
-                writer.Write(3);
-                writer.Write(Encoding.ASCII.GetBytes("Run\0"));
-                writer.Write(new byte[12]);
-                writer.Write(50);
-                writer.Write(60);
-                writer.Write(new byte[8]);
+                foreach (var (name, length, offset) in new[] { ("Walk", 30, 40), ("Run", 50, 60) })
+                {
+                    writer.Write(0);
+                    writer.Write(name.Length);
+                    writer.Write(Encoding.ASCII.GetBytes(name + "\0"));
+                    writer.Write(new byte[12]);
+                    writer.Write(length);
+                    writer.Write(offset);
+                    writer.Write(new byte[8]);
+                }
                 writer.Write(-1);
                 writer.Write((byte)0xFF);
             });
