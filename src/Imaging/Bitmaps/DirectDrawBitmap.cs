@@ -13,7 +13,7 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
             Type = PegasusBitmapType.DirectDraw;
         }
 
-        public DirectDrawBitmap(Bitmap bitmapBitmap) : base(bitmapBitmap)
+        public DirectDrawBitmap(Bitmap bitmap) : base(bitmap)
         {
             Type = PegasusBitmapType.DirectDraw;
         }

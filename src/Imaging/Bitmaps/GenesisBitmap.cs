@@ -17,7 +17,7 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
         {
             this.Type = PegasusBitmapType.Genesis;
         }
-        public GenesisBitmap(Bitmap bitmapBitmap) : base(bitmapBitmap)
+        public GenesisBitmap(Bitmap bitmap) : base(bitmap)
         {
             this.Type = PegasusBitmapType.Genesis;
         }

@@ -22,7 +22,7 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
             Type = PegasusBitmapType.Pegasus;
         }
 
-        public PegasusBitmap(Bitmap bitmapBitmap) : base(bitmapBitmap)
+        public PegasusBitmap(Bitmap bitmap) : base(bitmap)
         {
             Type = PegasusBitmapType.Pegasus;
         }

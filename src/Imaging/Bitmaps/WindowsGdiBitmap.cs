@@ -12,7 +12,7 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
         {
             Type = PegasusBitmapType.Gdi;
         }
-        public WindowsGdiBitmap(Bitmap bitmapBitmap) : base(bitmapBitmap)
+        public WindowsGdiBitmap(Bitmap bitmap) : base(bitmap)
         {
             Type = PegasusBitmapType.Gdi;
         }
