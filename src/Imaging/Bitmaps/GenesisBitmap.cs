@@ -122,9 +122,6 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
                         {
                             return new byte[0];
                         }
-                        var palreader = new BinaryReader(new MemoryStream(curBitmapInfo.Palette.Data));
-                        
-                        palreader.BaseStream.Seek(palPos * palBytePerPel, SeekOrigin.Begin);
                         byte r, g, b, a;
                         Genesis3dConstants.PixelFormatOperationsArrayDef[(int)curBitmapInfo.Palette.Format].GetRgba(curBitmapInfo.Palette.Data, palPos * palBytePerPel, out r, out g, out b, out a);
                         
