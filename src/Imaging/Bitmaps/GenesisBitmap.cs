@@ -376,21 +376,21 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
             bitmap.UnlockBits(bitmapData);
 
             using (var outStream = new MemoryStream())
-            using (var futureBinaryWriter = new BinaryWriter(outStream))
+            using (var writer = new BinaryWriter(outStream))
             {
-                futureBinaryWriter.Write(Genesis3dConstants.GEBM_TAG);                         //tag
-                futureBinaryWriter.Write((byte)Genesis3dConstants.GEBM_VERSION);               //Version
-                futureBinaryWriter.Write((byte)0);                                      //Flags MipInfo -> no Palette for now
-                futureBinaryWriter.Write((byte)10);                                     //PixelFormat
-                futureBinaryWriter.Write((byte)0);                                      //No Colorkey -> one byte
+                writer.Write(Genesis3dConstants.GEBM_TAG);                  //tag
+                writer.Write(Genesis3dConstants.GEBM_VERSION);              //Version
+                writer.Write((byte)0);                                      //Flags MipInfo -> no Palette for now
+                writer.Write((byte)GePixelFormat.PAL_24BIT_BGR);            //PixelFormat
+                writer.Write((byte)0);                                      //No Colorkey -> one byte
 
-                futureBinaryWriter.Write((ushort)(Width));                              //Width Stride Height to ushort
-                futureBinaryWriter.Write((ushort)(Height));
+                writer.Write((ushort)(Width));                              //Width Stride Height to ushort
+                writer.Write((ushort)(Height));
 
-                futureBinaryWriter.Write((byte)0); //Mipinfo -> only one miplevel at the moment
+                writer.Write((byte)0); //Mipinfo -> only one miplevel at the moment
 
-                futureBinaryWriter.Write(destinationArray);
-                futureBinaryWriter.Flush();
+                writer.Write(destinationArray);
+                writer.Flush();
                 return outStream.ToArray();
             }
         }      
