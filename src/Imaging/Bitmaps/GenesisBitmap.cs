@@ -352,13 +352,13 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
                         var index = x * bytesPerPixel + y * stride;
                         var destinationIndex = x * bytesPerPixel + y * Width * bytesPerPixel;
 
-                        var r = sourcePtr[index];
+                        var b = sourcePtr[index];
                         var g = sourcePtr[index + 1];
-                        var b = sourcePtr[index + 2];
+                        var r = sourcePtr[index + 2];
 
-                        destinationArray[destinationIndex] = r;
+                        destinationArray[destinationIndex] = b;
                         destinationArray[destinationIndex + 1] = g;
-                        destinationArray[destinationIndex + 2] = b;
+                        destinationArray[destinationIndex + 2] = r;
 
                         if (bytesPerPixel > 3)
                         {
