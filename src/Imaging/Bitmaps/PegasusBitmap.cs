@@ -83,25 +83,25 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
                             var contentPos = x * sourceBytesPerPixel + y * contentStride;
                             if (header.Depth == PixelDepth.PixelDepth_32Bit)
                             {
-                                var A = content[contentPos];
-                                var R = content[contentPos + 1];
-                                var G = content[contentPos + 2];
-                                var B = content[contentPos + 3];
+                                var B = content[contentPos];
+                                var G = content[contentPos + 1];
+                                var R = content[contentPos + 2];
+                                var A = content[contentPos + 3];
 
-                                sourcePtr[pos] = A;
-                                sourcePtr[pos + 1] = R;
-                                sourcePtr[pos + 2] = G;
-                                sourcePtr[pos + 3] = B;
+                                sourcePtr[pos] = B;
+                                sourcePtr[pos + 1] = G;
+                                sourcePtr[pos + 2] = R;
+                                sourcePtr[pos + 3] = A;
                             }
                             else
                             {
-                                var R = content[contentPos];
+                                var B = content[contentPos];
                                 var G = content[contentPos + 1];
-                                var B = content[contentPos + 2];
+                                var R = content[contentPos + 2];
 
-                                sourcePtr[pos] = R;
+                                sourcePtr[pos] = B;
                                 sourcePtr[pos + 1] = G;
-                                sourcePtr[pos + 2] = B;
+                                sourcePtr[pos + 2] = R;
                             }
                         });
                     // The pixels are only valid once unlocked; on an exception inside the loop the
@@ -148,16 +148,16 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
                     byte B;
                     if (sourceBytesPerPixel > 3)
                     {
-                        A = sourcePtr[pos];
-                        R = sourcePtr[pos + 1];
-                        G = sourcePtr[pos + 2];
-                        B = sourcePtr[pos + 3];
+                        B = sourcePtr[pos];
+                        G = sourcePtr[pos + 1];
+                        R = sourcePtr[pos + 2];
+                        A = sourcePtr[pos + 3];
                     }
                     else
                     {
-                        R = sourcePtr[pos];
+                        B = sourcePtr[pos];
                         G = sourcePtr[pos + 1];
-                        B = sourcePtr[pos + 2];
+                        R = sourcePtr[pos + 2];
                     }
 
                     var targetStride = Width * sourceBytesPerPixel;
@@ -166,16 +166,16 @@ namespace Ixsarix.Pegasus.Media.Imaging.Bitmaps
                     var targetOffset = x * sourceBytesPerPixel + y * targetStride;                    
                     if (sourceBytesPerPixel > 3)
                     {
-                        targetBytes[targetOffset] = A;
-                        targetBytes[targetOffset + 1] = R;
-                        targetBytes[targetOffset + 2] = G;
-                        targetBytes[targetOffset + 3] = B;
+                        targetBytes[targetOffset] = B;
+                        targetBytes[targetOffset + 1] = G;
+                        targetBytes[targetOffset + 2] = R;
+                        targetBytes[targetOffset + 3] = A;
                     }
                     else
                     {
-                        targetBytes[targetOffset] = R;
+                        targetBytes[targetOffset] = B;
                         targetBytes[targetOffset + 1] = G;
-                        targetBytes[targetOffset + 2] = B;
+                        targetBytes[targetOffset + 2] = R;
                     }
                 });
                 bitmap.UnlockBits(sourceBitmapData);
