@@ -175,22 +175,23 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP
             Chunk chunk=new Chunk();
             chunk.Type = (int) chunkType;
             chunk.Elements = elementCount;
-            // For type 19 the payload is written as single bytes, so Elements becomes the byte
-            // count rather than the given count.
-            if (chunk.Type == 19)
+            // For texture data the payload is written as single bytes, so Elements becomes the
+            // byte count rather than the given count.
+            if (chunkType == ChunkType.GBSP_CHUNK_TEXDATA)
             {
-                // The zero-count branches below give empty chunks of types 9, 3, 7 and 25 a fixed
-                // element size, because data.Length / elementCount would divide by zero.
+                // The zero-count branches below give empty portal, bnode, area portal and bezier
+                // chunks a fixed element size, because data.Length / elementCount would divide by
+                // zero.
                 chunk.Size = 1;
                 chunk.Elements = data.Length;
             }
-            else if (chunk.Type == 9 && elementCount == 0)
+            else if (chunkType == ChunkType.GBSP_CHUNK_PORTALS && elementCount == 0)
                 chunk.Size = 16;
-            else if (chunk.Type == 3 && elementCount == 0)
+            else if (chunkType == ChunkType.GBSP_CHUNK_BNODES && elementCount == 0)
                 chunk.Size = 12;
-            else if (chunk.Type == 7 && elementCount == 0)
+            else if (chunkType == ChunkType.GBSP_CHUNK_AREA_PORTALS && elementCount == 0)
                 chunk.Size = 8;
-            else if (chunk.Type == 25 && elementCount == 0)
+            else if (chunkType == ChunkType.GBSP_CHUNK_BEZIER && elementCount == 0)
                 chunk.Size = 1;
             else if (data.Length == 0)
                 chunk.Size = 0;
