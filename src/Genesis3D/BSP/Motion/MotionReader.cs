@@ -9,7 +9,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.Motion
         {
             // Decodes as ASCII, so bytes above 127 become '?'. Throws if Motion is null, which
             // happens when the file had no motion chunk.
-            return System.Text.Encoding.ASCII.GetString(data.Motion.ToArray()).ToString();
+            return System.Text.Encoding.ASCII.GetString(data.Motion.ToArray());
         }
     }
 }
