@@ -99,8 +99,8 @@ namespace Ixsarix.Pegasus.Media.Imaging
                 return GetProcessor(PegasusBitmapType.Gdi).Get(data);
             }
 
-            // 66 and 77 are "B" and "M", the Windows BMP signature.
-            if (data[0] == 66 && data[1] == 77)
+            // "BM" is the Windows BMP signature.
+            if (data[0] == 'B' && data[1] == 'M')
             {
                 return GetProcessor(PegasusBitmapType.Gdi).Get(data);
             }
