@@ -48,16 +48,14 @@ namespace Ixsarix.Pegasus.Media.Imaging
         {
             // ReSharper disable once PossibleNullReferenceException
             var t = Activator.CreateInstance<T>();
-            var retBitmap = Get(bitmap, t.Type);
-            return (T)retBitmap;
+            return (T)Get(bitmap, t.Type);
         }
 
         public T Get<T>(IPegasusBitmap bitmap) where T : IPegasusBitmap
         {
             // ReSharper disable once PossibleNullReferenceException
             var t = Activator.CreateInstance<T>();
-            var retBitmap = Get(bitmap, t.Type);
-            return (T)retBitmap;
+            return (T)Get(bitmap, t.Type);
         }
 
         public IPegasusBitmap Get(byte[] data, PegasusBitmapType dataContains = PegasusBitmapType.Unkown)
@@ -69,9 +67,7 @@ namespace Ixsarix.Pegasus.Media.Imaging
             // An explicit type skips signature sniffing entirely.
             if (dataContains != PegasusBitmapType.Unkown)
             {
-                var processor = GetProcessor(dataContains);
-                var retBitmap = processor.Get(data);
-                return retBitmap;
+                return GetProcessor(dataContains).Get(data);
             }
 
             // Checks run in order and the first match wins, so more specific signatures must stay
@@ -168,20 +164,17 @@ namespace Ixsarix.Pegasus.Media.Imaging
         public byte[] Save(IPegasusBitmap bitmap, PegasusBitmapType type)
         {
             // Converts to the target type first, then lets that type serialise itself.
-            var processor = Get(bitmap, type);
-            return processor.Save(PixelFormat.Format24bppRgb);
+            return Get(bitmap, type).Save(PixelFormat.Format24bppRgb);
         }
 
         public void Save(IPegasusBitmap bitmap, string filename, PegasusBitmapType type)
         {
-            var processor = Get(bitmap, type);
-            processor.Save(filename);
+            Get(bitmap, type).Save(filename);
         }
 
         public void Save(IPegasusBitmap bitmap, IVirtualFileSystem virtualFileSystem, string fileName, PegasusBitmapType type)
         {
-            var processor = Get(bitmap, type);
-            processor.Save(virtualFileSystem, fileName);
+            Get(bitmap, type).Save(virtualFileSystem, fileName);
         }
 
         public Bitmap GetBitmap(IPegasusBitmap bitmap)
