@@ -46,7 +46,7 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.Textures
             TextureData toAdd;
             foreach (Ixsarix.Pegasus.Media.Genesis3D.BSP.GBSP.Texture bspTexture in data.Textures)
             {
-                // Textures 512 or more pixels wide are read as 3-byte BGR pixels. Narrower ones
+                // Textures 512 or more pixels wide are read as 3-byte RGB pixels. Narrower ones
                 // are read as 1-byte palette indices.
                 bool trueColor = bspTexture.Width >= 512;
                 int offset, textureOffset;
@@ -74,12 +74,12 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.Textures
 
                         if (trueColor)
                         {
-                            byte b = data.TexData[position];
+                            byte r = data.TexData[position];
                             byte g = data.TexData[position+1];
-                            byte r = data.TexData[position+2];
-                            outData[textureOffset] = r;
+                            byte b = data.TexData[position+2];
+                            outData[textureOffset] = b;
                             outData[textureOffset + 1] = g;
-                            outData[textureOffset + 2] = b;
+                            outData[textureOffset + 2] = r;
                         }
                         else
                         {
