@@ -41,23 +41,23 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.GBSP
             {
                 for (var j = 0; j < Width; j++)
                 {
-                    var B = j*3 + Width*3*i;
+                    var textureOffset = j*3 + Width*3*i;
 
-                    if ((isRGBTexture ? B + offset : offset) >= texData.Count) break;
+                    if ((isRGBTexture ? textureOffset + offset : offset) >= texData.Count) break;
                     if (isRGBTexture)
                     {
-                        var red = texData[B + offset];
-                        var green = texData[B + offset + 1];
-                        var blue = texData[B + offset + 2];
-                        bufferByte[B] = blue;
-                        bufferByte[B + 1] = green;
-                        bufferByte[B + 2] = red;
+                        var red = texData[textureOffset + offset];
+                        var green = texData[textureOffset + offset + 1];
+                        var blue = texData[textureOffset + offset + 2];
+                        bufferByte[textureOffset] = blue;
+                        bufferByte[textureOffset + 1] = green;
+                        bufferByte[textureOffset + 2] = red;
                     }
                     else
                     {
-                        bufferByte[B] = p.Palette[texData[offset]].b;
-                        bufferByte[B + 1] = p.Palette[texData[offset]].g;
-                        bufferByte[B + 2] = p.Palette[texData[offset]].r;
+                        bufferByte[textureOffset] = p.Palette[texData[offset]].b;
+                        bufferByte[textureOffset + 1] = p.Palette[texData[offset]].g;
+                        bufferByte[textureOffset + 2] = p.Palette[texData[offset]].r;
                         offset++;
                     }
                 }
