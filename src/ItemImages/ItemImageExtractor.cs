@@ -155,10 +155,10 @@ namespace Ixsarix.Pegasus.Media.ItemImages
             return defaultBitmap;
         }
 
-        private static void PostProcess(Bitmap defaultBitmap)
+        private static void PostProcess(Bitmap bitmap)
         {
             // Black is treated as the background colour and turned fully transparent.
-            defaultBitmap.MakeTransparent(Color.Black);
+            bitmap.MakeTransparent(Color.Black);
         }
 
         public void Dispose()
