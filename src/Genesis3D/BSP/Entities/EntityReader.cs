@@ -19,8 +19,8 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP.Entities
 
             for (var i = 0; i < count; i++)
             {
-                var count2 = binaryReader.ReadInt32();
-                for (var j = 0; j < count2; j++)
+                var itemCount = binaryReader.ReadInt32();
+                for (var j = 0; j < itemCount; j++)
                 {
                     bufferLength = binaryReader.ReadInt32();
                     key = Utils.ToString(binaryReader.ReadBytes(bufferLength));
