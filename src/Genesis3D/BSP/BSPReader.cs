@@ -352,12 +352,12 @@ namespace Ixsarix.Pegasus.Media.Genesis3D.BSP
             return result;
         }
 
-        protected byte[] TypeToBytes(object something)
+        protected byte[] TypeToBytes(object structure)
         {
-            Int32 _iSize = Marshal.SizeOf(something);
+            Int32 _iSize = Marshal.SizeOf(structure);
             Byte[] aBuffer = new byte[_iSize];
             IntPtr pBuf = Marshal.AllocHGlobal(_iSize);
-            Marshal.StructureToPtr(something, pBuf, false);
+            Marshal.StructureToPtr(structure, pBuf, false);
             Marshal.Copy(pBuf, aBuffer, 0, _iSize);
             Marshal.FreeHGlobal(pBuf);
             return aBuffer;
